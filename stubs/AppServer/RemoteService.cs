@@ -7,7 +7,7 @@ using RemoteClient.ServiceReference;
 
 namespace AppServer
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class RemoteService : IRemoteService
     {
         static readonly ConcurrentDictionary<string, object> packets = new ConcurrentDictionary<string, object>();
