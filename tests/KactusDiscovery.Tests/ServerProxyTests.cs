@@ -10,75 +10,60 @@ using Xunit;
 
 namespace KactusDiscovery.Tests
 {
-    // Starts the stand-in server as its Main does, and keeps what it prints of the calls it receives.
-    public sealed class ServerFixture : IDisposable
-    {
-        public readonly StringWriter Log = new StringWriter();
-        public readonly int Port = FreePort();
-        readonly ServiceHost host;
-
-        public ServerFixture()
-        {
-            Console.SetOut(TextWriter.Synchronized(Log));
-            host = AppServer.Program.Start(Port);
-        }
-
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        public void Dispose()
-        {
-            host.Close();
-        }
-    }
-
-    public class ServerProxyTests : IClassFixture<ServerFixture>, IDisposable
+    // Each test has a stand-in server of its own, started as its Main does: Mono's net.tcp listener can lose a
+    // connection that arrives while a session that has just closed is still being released.
+    public class ServerProxyTests : IDisposable
     {
         const string Inactivity = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
-        readonly ServerFixture server;
+        readonly StringWriter log = new StringWriter();
+        readonly int port = FreePort();
+        ServiceHost host;
         readonly ServerProxy proxy;
         readonly IAppServer appServer;
 
-        public ServerProxyTests(ServerFixture server)
+        public ServerProxyTests()
         {
-            this.server = server;
-            proxy = Connect(server.Port);
+            Console.SetOut(TextWriter.Synchronized(log));
+            host = AppServer.Program.Start(port);
+            proxy = Connect();
             appServer = proxy;
         }
 
         public void Dispose()
         {
             proxy.Dispose();
+            host.Close();
         }
 
-        static ServerProxy Connect(int port)
+        static int FreePort()
         {
-            var proxy = new ServerProxy();
-            proxy.Set_Appserver("localhost", port.ToString());
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int free = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return free;
+        }
+
+        ServerProxy Connect()
+        {
+            var connected = new ServerProxy();
+            connected.Set_Appserver("localhost", port.ToString());
             object dataOut;
             string error;
-            Assert.Equal(0, proxy.ProgramLogin(new object[] { "ana", "secreta" }, out dataOut, out error));
-            return proxy;
+            Assert.Equal(0, connected.ProgramLogin(new object[] { "ana", "secreta" }, out dataOut, out error));
+            Assert.Equal("", error);
+            return connected;
         }
 
         [Fact]
         public void ProgramLogin_AcceptsAUserAndRefusesAnEmptyOne()
         {
-            var login = new ServerProxy();
-            login.Set_Appserver("localhost", server.Port.ToString());
             object dataOut;
             string error;
-            Assert.Equal(0, login.ProgramLogin(new object[] { "luis", "clave" }, out dataOut, out error));
+            Assert.Equal(0, proxy.ProgramLogin(new object[] { "luis", "clave" }, out dataOut, out error));
             Assert.Equal(new object[] { "luis", "clave" }, dataOut);
-            Assert.Equal(1, login.ProgramLogin(new object[] { "", "clave" }, out dataOut, out error));
+            Assert.Equal(1, proxy.ProgramLogin(new object[] { "", "clave" }, out dataOut, out error));
             Assert.Equal("The user is empty.", error);
-            login.Dispose();
         }
 
         [Fact]
@@ -155,7 +140,7 @@ namespace KactusDiscovery.Tests
         public void ActualizarSalidas_SendsTheProgramCode()
         {
             proxy.ActualizarSalidas("NMPROG42");
-            Assert.Contains("ActualizarSalidas(\"NMPROG42\")", server.Log.ToString());
+            Assert.Contains("ActualizarSalidas(\"NMPROG42\")", log.ToString());
         }
 
         [Fact]
@@ -176,7 +161,7 @@ namespace KactusDiscovery.Tests
         public void AsignaEmpresa_SendsTheData()
         {
             proxy.AsignaEmpresa(new object[] { "EMP77" });
-            Assert.Contains("AsignaEmpresa([\"EMP77\"])", server.Log.ToString());
+            Assert.Contains("AsignaEmpresa([\"EMP77\"])", log.ToString());
         }
 
         [Fact]
@@ -197,7 +182,7 @@ namespace KactusDiscovery.Tests
             object parameters = "", ownerData = null, dataOut;
             Assert.Equal("No command text to execute.", Assert.Throws<COMException>(() => appServer.AS_Execute("dspExec", "", ref parameters, ref ownerData)).Message);
             var notLoggedIn = new ServerProxy();
-            notLoggedIn.Set_Appserver("localhost", server.Port.ToString());
+            notLoggedIn.Set_Appserver("localhost", port.ToString());
             Assert.Equal("The session has not logged in.", Assert.Throws<COMException>(() => notLoggedIn.Generic(DBNull.Value, out dataOut)).Message);
             notLoggedIn.Dispose();
         }
@@ -205,37 +190,25 @@ namespace KactusDiscovery.Tests
         [Fact]
         public void DroppedConnection_IsRecoveredByRetryingCallsAndReportedByTheOthers()
         {
-            int port = ServerFixture.FreePort();
-            var host = AppServer.Program.Start(port);
-            var dropped = Connect(port);
-            IAppServer dataSnap = dropped;
-            try
-            {
-                host.Close();
-                host = AppServer.Program.Start(port);
-                object dataOut, parameters = "", ownerData = null;
-                string error;
-                Assert.Contains(Inactivity, Assert.Throws<COMException>(() => dropped.Generic(DBNull.Value, out dataOut)).Message);
-                string failure = Assert.Throws<COMException>(() => dataSnap.AS_Execute("dspExec", "x", ref parameters, ref ownerData)).Message;
-                Assert.DoesNotContain(Inactivity, failure);
-                Assert.Equal(0, dropped.ProgramLogin(new object[] { "ana", "secreta" }, out dataOut, out error));
-                Assert.Equal(failure, error);
-                Assert.IsType<string>(dataSnap.AS_GetProviderNames());
-                host.Close();
-                host = AppServer.Program.Start(port);
-                Assert.Equal(1, dropped.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
-                dropped.Dispose();
-            }
-            finally
-            {
-                host.Close();
-            }
+            host.Close();
+            host = AppServer.Program.Start(port);
+            object dataOut, parameters = "", ownerData = null;
+            string error;
+            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => proxy.Generic(DBNull.Value, out dataOut)).Message);
+            string failure = Assert.Throws<COMException>(() => appServer.AS_Execute("dspExec", "x", ref parameters, ref ownerData)).Message;
+            Assert.DoesNotContain(Inactivity, failure);
+            Assert.Equal(0, proxy.ProgramLogin(new object[] { "ana", "secreta" }, out dataOut, out error));
+            Assert.Equal(failure, error);
+            Assert.IsType<string>(appServer.AS_GetProviderNames());
+            host.Close();
+            host = AppServer.Program.Start(port);
+            Assert.Equal(1, proxy.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
         }
 
         [Fact]
         public void Dispose_ClosesTheChannel()
         {
-            var closing = Connect(server.Port);
+            var closing = Connect();
             closing.Dispose();
             Assert.Contains("ObjectDisposedException", Assert.Throws<COMException>(() => closing.BuscarFechaServidor()).Message);
         }
