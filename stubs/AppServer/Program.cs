@@ -9,7 +9,7 @@ namespace AppServer
         public static ServiceHost Start(int port)
         {
             var host = new ServiceHost(typeof(RemoteService));
-            host.AddServiceEndpoint(typeof(RemoteClient.ServiceReference.IRemoteService), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/");
+            host.AddServiceEndpoint(typeof(RemoteClient.ServiceReference.IRemoteService), new NetTcpBinding(SecurityMode.Transport), "net.tcp://localhost:" + port + "/");
             host.Open();
             return host;
         }

@@ -15,7 +15,7 @@ namespace KactusDiscovery
         // valueA: host of the application server; valueB: its port
         public ServiceWrapper(string valueA, string valueB)
         {
-            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/"));
+            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport), new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/"));
             Channel = (T)new ChannelProxy(factory.CreateChannel()).GetTransparentProxy();
         }
 
