@@ -240,7 +240,7 @@ namespace RemoteClient
         object g_data_out;
         string g_Txterror;
 
-        string g_valueA, g_valueB;
+        string g_host, g_port;
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -277,7 +277,7 @@ namespace RemoteClient
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
@@ -496,12 +496,12 @@ namespace RemoteClient
 
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
 
-            g_valueA = valueA;
-            g_valueB = valueB;
-            var factory = new KactusDiscovery.ServiceWrapper<ServiceReference.IRemoteService>(valueA, valueB);
+            g_host = host;
+            g_port = port;
+            var factory = new KactusDiscovery.ServiceWrapper<ServiceReference.IRemoteService>(host, port);
             com = factory.Channel;
             return;
 
@@ -525,7 +525,7 @@ namespace RemoteClient
     [Guid("C31828FB-0317-4F5E-BF2C-78622BACB4D1")]
     public interface IServerProxy
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
