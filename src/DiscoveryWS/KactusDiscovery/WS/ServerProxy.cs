@@ -29,7 +29,7 @@ namespace RemoteClient
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 object objData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -37,7 +37,7 @@ namespace RemoteClient
                     return DBNull.Value;
                 return objData;
             }
-            catch (System.TimeoutException ex)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 object objData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -77,14 +77,14 @@ namespace RemoteClient
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 object retorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParmetro, ref OwnerData);
                 Params = "";
                 return retorno;
             }
-            catch (System.TimeoutException ex)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 object retorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParmetro, ref OwnerData);
@@ -118,7 +118,7 @@ namespace RemoteClient
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, datos);
@@ -143,7 +143,7 @@ namespace RemoteClient
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -168,7 +168,7 @@ namespace RemoteClient
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -194,7 +194,7 @@ namespace RemoteClient
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -464,7 +464,7 @@ namespace RemoteClient
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException ex)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 object[] arr = (object[])pDataIN;
@@ -473,7 +473,7 @@ namespace RemoteClient
                 pDataOUT = psalida;
                 return iRetorno;
             }
-            catch (System.TimeoutException ex)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 object[] arr = (object[])pDataIN;
