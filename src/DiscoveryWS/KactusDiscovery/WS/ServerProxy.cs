@@ -403,8 +403,7 @@ namespace RemoteClient
             try
             {
                 Object[] arrDatosIN = (Object[])pDataIN;
-                int iRetorno = com.GenerarRMT(arrDatosIN);
-                return iRetorno;
+                return com.GenerarRMT(arrDatosIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -503,7 +502,6 @@ namespace RemoteClient
             g_port = port;
             var factory = new KactusDiscovery.ServiceWrapper<ServiceReference.IRemoteService>(host, port);
             com = factory.Channel;
-            return;
 
         }
 
